@@ -1,0 +1,10 @@
+namespace Plugins
+{
+    public static class IOSNSBundle
+    {
+        public static string GetBase64EncodedAppStoreReceipt()
+        {
+            return null;
+        }
+    }
+}
