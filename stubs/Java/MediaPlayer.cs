@@ -1,0 +1,55 @@
+/*
+ * Stand-in for Android's MediaPlayer: it keeps the player's states and what it was given, and
+ * makes no sound.
+ */
+using System;
+
+namespace Java
+{
+    public class MediaPlayer
+    {
+        private enum State { Idle, Prepared, Started, Paused, Stopped }
+
+        private State state = State.Idle;
+        private FileDescriptor source;
+
+        private long offset;
+        private long length;
+        private bool looping;
+        private float leftVolume = 1f;
+        private float rightVolume = 1f;
+        private int streamType;
+
+        public void reset() { this.state = State.Idle; this.source = null; }
+
+        public void setDataSource(FileDescriptor fd, long offset, long length)
+        {
+            this.source = fd;
+            this.offset = offset;
+            this.length = length;
+        }
+
+        public void prepare()
+        {
+            if (this.source == null)
+            {
+                throw new InvalidOperationException("java.lang.IllegalStateException: prepare without a data source");
+            }
+            this.state = State.Prepared;
+        }
+
+        public void start() { this.state = State.Started; }
+
+        public void pause() { this.state = State.Paused; }
+
+        public void stop() { this.state = State.Stopped; }
+
+        public bool isPlaying() { return this.state == State.Started; }
+
+        public void setLooping(bool looping) { this.looping = looping; }
+
+        public void setVolume(float left, float right) { this.leftVolume = left; this.rightVolume = right; }
+
+        public void setAudioStreamType(int streamType) { this.streamType = streamType; }
+    }
+}
