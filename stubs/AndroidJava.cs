@@ -86,9 +86,13 @@ namespace UnityEngine
             {
                 return (T)(object)array.Cast<object>().Select(v => (AndroidJavaObject)Wrap(v)).ToArray();
             }
-            if (typeof(T) == typeof(AndroidJavaObject) || value == null || value is T)
+            if (typeof(T) == typeof(AndroidJavaObject))
             {
                 return (T)Wrap(value);
+            }
+            if (value == null || value is T)
+            {
+                return (T)value;
             }
             return (T)System.Convert.ChangeType(value, typeof(T));
         }
