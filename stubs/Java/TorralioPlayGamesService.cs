@@ -84,7 +84,7 @@ namespace Java
 
         public void displayAchievements()
         {
-            Console.WriteLine("Achievements of {0}:", this.player.getDisplayName());
+            Console.WriteLine("Achievements:");
             foreach (var achievement in this.signedIn ? this.achievements : new Dictionary<string, int>())
             {
                 Console.WriteLine("  {0}: {1}", achievement.Key, achievement.Value == -1 ? "unlocked" : achievement.Value + " steps");
