@@ -40,6 +40,10 @@ namespace Plugins
             instance = this;
             mainThreadId = Thread.CurrentThread.ManagedThreadId;
             this.beginInvokeOnMainThread = beginInvokeOnMainThread;
+            IOSSetApplicationDidEnterBackgroundCallback(OnApplicationDidEnterBackground);
+            IOSSetApplicationDidBecomeActiveCallback(OnApplicationDidBecomeActive);
+            IOSSetApplicationWillTerminateCallback(OnApplicationWillTerminate);
+            IOSSetApplicationOpenURLCallback(OnApplicationOpenURLCallback);
         }
 
         public void Dispose()
@@ -149,11 +153,13 @@ namespace Plugins
 
         public void SubscribeToLocalNotifications()
         {
+            IOSSetUserNotificationSettingsCallback(OnUserNotificationSettingsChanged);
+            IOSSetApplicationDidReceiveLocalNotificationCallback(OnApplicationDidReceiveLocalNotification);
         }
 
         public string GetLaunchLocalNotificationUserInfo()
         {
-            return null;
+            return StringUtils.GetStringFromNativeUtf8(IOSGetLaunchLocalNotificationUserInfo());
         }
 
         private static IntPtr IOSGetSourceApplication()
@@ -163,7 +169,7 @@ namespace Plugins
 
         public string GetOpenUrlSourceApplication()
         {
-            return null;
+            return StringUtils.GetStringFromNativeUtf8(IOSGetSourceApplication());
         }
 
         private static int IOSGetSafeAreaInset(int sideIndex)
@@ -173,7 +179,7 @@ namespace Plugins
 
         public int GetSafeAreaInset(Edge edge)
         {
-            return 0;
+            return IOSGetSafeAreaInset((int)edge);
         }
 
         public enum Edge
