@@ -20,7 +20,7 @@ namespace UnityEngine
             this.type = FindClass(className);
             var unwrapped = Unwrap(args);
             var constructor = this.type.GetConstructors().FirstOrDefault(c => Fits(c.GetParameters(), unwrapped))
-                ?? throw new MissingMethodException(className, "<init>");
+                ?? throw new MissingMethodException("java.lang.NoSuchMethodError: " + className + ".<init>");
             this.target = constructor.Invoke(BindingFlags.DoNotWrapExceptions, null, Convert(constructor.GetParameters(), unwrapped), null);
         }
 
