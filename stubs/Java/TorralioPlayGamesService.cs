@@ -23,6 +23,12 @@ namespace Java
         private AndroidJavaProxy handler;
         private bool signedIn;
 
+        /// <summary>What the signed-in player has; none when signed out.</summary>
+        private Dictionary<string, int> SignedInAchievements
+        {
+            get { return this.signedIn ? this.achievements : new Dictionary<string, int>(); }
+        }
+
         public static TorralioPlayGamesService getInstance() { return instance; }
 
         public void init(AndroidJavaProxy handler, string clientId) { this.handler = handler; }
@@ -69,7 +75,7 @@ namespace Java
 
         public void loadAchievements(bool forceReload)
         {
-            var loaded = this.signedIn ? this.achievements : new Dictionary<string, int>();
+            var loaded = this.SignedInAchievements;
             this.handler.Invoke("OnAchievementsLoaded", new object[] { new AchievementsInfo(loaded.Keys.ToArray(), loaded.Values.ToArray()) });
         }
 
@@ -85,7 +91,7 @@ namespace Java
         public void displayAchievements()
         {
             Console.WriteLine("Achievements:");
-            foreach (var achievement in this.signedIn ? this.achievements : new Dictionary<string, int>())
+            foreach (var achievement in this.SignedInAchievements)
             {
                 Console.WriteLine("  {0}: {1}", achievement.Key, achievement.Value == -1 ? "unlocked" : achievement.Value + " steps");
             }
