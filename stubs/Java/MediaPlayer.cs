@@ -1,6 +1,5 @@
 /*
- * Stand-in for Android's MediaPlayer: it keeps the player's states and what it was given, and
- * makes no sound.
+ * Stand-in for Android's MediaPlayer: it keeps the player's states and makes no sound.
  */
 using System;
 
@@ -13,21 +12,9 @@ namespace Java
         private State state = State.Idle;
         private FileDescriptor source;
 
-        private long offset;
-        private long length;
-        private bool looping;
-        private float leftVolume = 1f;
-        private float rightVolume = 1f;
-        private int streamType;
-
         public void reset() { this.state = State.Idle; this.source = null; }
 
-        public void setDataSource(FileDescriptor fd, long offset, long length)
-        {
-            this.source = fd;
-            this.offset = offset;
-            this.length = length;
-        }
+        public void setDataSource(FileDescriptor fd, long offset, long length) { this.source = fd; }
 
         public void prepare()
         {
@@ -46,10 +33,10 @@ namespace Java
 
         public bool isPlaying() { return this.state == State.Started; }
 
-        public void setLooping(bool looping) { this.looping = looping; }
+        public void setLooping(bool looping) { }
 
-        public void setVolume(float left, float right) { this.leftVolume = left; this.rightVolume = right; }
+        public void setVolume(float left, float right) { }
 
-        public void setAudioStreamType(int streamType) { this.streamType = streamType; }
+        public void setAudioStreamType(int streamType) { }
     }
 }
