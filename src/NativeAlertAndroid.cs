@@ -28,6 +28,20 @@ public class NativeAlertAndroid : INativeAlert
         }
     }
 
+    private class DialogOnCancelHandler : AndroidJavaProxy
+    {
+        private DialogOnClickHandler clickHandler;
+
+        public DialogOnCancelHandler(DialogOnClickHandler clickHandler)
+            : base("android.content.DialogInterface$OnCancelListener") {
+            this.clickHandler = clickHandler;
+        }
+
+        public void onCancel(AndroidJavaObject dialog) {
+            this.clickHandler.onClick(dialog, Neative);
+        }
+    }
+
     public void ShowAlert(
         string message,
         string positiveButtonText,
@@ -48,6 +62,7 @@ public class NativeAlertAndroid : INativeAlert
         builder.Call<AndroidJavaObject>("setCancelable", true);
         builder.Call<AndroidJavaObject>("setPositiveButton", positiveButtonText, handler);
         builder.Call<AndroidJavaObject>("setNegativeButton", negativeButtonText, handler);
+        builder.Call<AndroidJavaObject>("setOnCancelListener", new DialogOnCancelHandler(handler));
         
         activity.Call(
             "runOnUiThread",

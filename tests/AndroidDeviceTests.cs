@@ -42,7 +42,7 @@ public class AndroidDeviceTests
         alert.ShowAlert("Leave the game?", "Stay", "Leave", clicks.Add, false);
 
         Console.SetOut(output);
-        Assert.Equal(new[] { 0, 1 }, clicks);
+        Assert.Equal(new[] { 0, 1, 1 }, clicks);
         Assert.Contains("Leave the game?\n1) Stay\n2) Leave", shown.ToString());
     }
 

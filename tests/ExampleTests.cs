@@ -24,7 +24,7 @@ public class ExampleTests
 
         Assert.Equal(0, exitCode);
         Assert.Contains("Windows alert: 1\n", output);
-        Assert.DoesNotContain("Android alert:", output);
+        Assert.Contains("Android alert: 1\n", output);
     }
 
     [Fact]

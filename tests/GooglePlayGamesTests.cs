@@ -67,6 +67,7 @@ public class GooglePlayGamesTests
     {
         var games = this.SignedIn();
         games.ResetAll();
+        this.Drain();
         Assert.False(games.IsAchievementsInPercents());
 
         games.PostAsSteps(new Dictionary<string, int> { { "first", 3 }, { "second", -1 } });
@@ -93,6 +94,7 @@ public class GooglePlayGamesTests
         games.ResetAllCompleted += success => reset = success;
         games.ResetAll();
         games.LoadAllAsSteps(answers.Add);
+        Assert.Null(reset);
         this.Drain();
         Assert.True(reset);
         Assert.Empty(answers[2]);

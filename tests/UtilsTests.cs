@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using Plugins;
 using Plugins.Utils;
 using Xunit;
 
@@ -25,5 +26,15 @@ public class UtilsTests
         var empty = StringUtils.AllocNativeUtf8FromString(string.Empty);
         Assert.Equal(string.Empty, StringUtils.GetStringFromNativeUtf8(empty));
         Marshal.FreeHGlobal(empty);
+    }
+
+    [Fact]
+    public void BackgroundTaskCanBeBegunAgainBeforeTheFirstEnds()
+    {
+        var tasks = new IOSBackgroundTasks();
+        var first = tasks.BeginBackgroundTask(expired => { });
+        var second = tasks.BeginBackgroundTask(expired => { });
+        tasks.EndBackgroundTask(second);
+        tasks.EndBackgroundTask(first);
     }
 }

@@ -12,7 +12,7 @@ namespace Audio
         {
             get 
             { 
-                return this.player == null || this.player.Call<bool>("isPlaying"); 
+                return this.player != null && this.player.Call<bool>("isPlaying"); 
             }
         }
         

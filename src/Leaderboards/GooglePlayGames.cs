@@ -210,6 +210,7 @@ namespace Leaderboards
                 {
                     Debug.Log("GooglePlayGames OnDisconnected");
 
+                    this.idToken = null;
                     GettingTokenHandler(string.Empty);
                     this.player = null;
 
@@ -290,7 +291,7 @@ namespace Leaderboards
 
             public void OnResetAchievementsFinished(bool success)
             {
-                googlePlayGames.ResetAllCompleted(success);
+                googlePlayGames.beginInvokeOnMainThread(() => googlePlayGames.ResetAllCompleted(success));
             }
         }
 

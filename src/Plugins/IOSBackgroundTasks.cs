@@ -26,7 +26,7 @@ namespace Plugins
             uint taskId = IOSBeginBackgroundTask(OnBackgroundTaskExpiring);
             lock (backgroundTaskExpirationCallbacks)
             {
-                backgroundTaskExpirationCallbacks.Add(taskId, cb);
+                backgroundTaskExpirationCallbacks[taskId] = cb;
             }
 
             Log("IOSBackgroundTasks.BeginBackgroundTask return taskId " + taskId);

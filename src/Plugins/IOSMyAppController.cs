@@ -48,11 +48,11 @@ namespace Plugins
 
         public void Dispose()
         {
-            UserNotificationSettingsChanged = null;
-            ApplicationDidEnterBackground = null;
-            ApplicationDidBecomeActive = null;
-            ApplicationWillTerminate = null;
-            ApplicationOpenedFromDA = null;
+            UserNotificationSettingsChanged = delegate { };
+            ApplicationDidEnterBackground = delegate { };
+            ApplicationDidBecomeActive = delegate { };
+            ApplicationWillTerminate = delegate { };
+            ApplicationOpenedFromDA = delegate { };
 
             Log("IOSMyAppController.Dispose done");
         }

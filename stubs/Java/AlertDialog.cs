@@ -19,6 +19,7 @@ namespace Java
             private string negativeText;
             private AndroidJavaProxy positiveListener;
             private AndroidJavaProxy negativeListener;
+            private AndroidJavaProxy cancelListener;
 
             public Builder(Activity activity)
             {
@@ -42,9 +43,15 @@ namespace Java
                 return this;
             }
 
+            public Builder setOnCancelListener(AndroidJavaProxy listener)
+            {
+                this.cancelListener = listener;
+                return this;
+            }
+
             /// <summary>
             /// "1" presses the positive button, "2" the negative; end of input or any other line
-            /// cancels the dialog with no click.
+            /// cancels the dialog, calling the cancel listener when one is set.
             /// </summary>
             public AlertDialog show()
             {
@@ -58,6 +65,10 @@ namespace Java
                 else if (answer == "2")
                 {
                     this.negativeListener.Invoke("onClick", new object[] { dialog, BUTTON_NEGATIVE });
+                }
+                else if (this.cancelListener != null)
+                {
+                    this.cancelListener.Invoke("onCancel", new object[] { dialog });
                 }
                 return dialog;
             }
