@@ -5,7 +5,7 @@ using UnityEngine;
 public class NativeAlertAndroid : INativeAlert
 {
     private const int Positive = -1;
-    private const int Neative = -2;
+    private const int Negative = -2;
     
     private class DialogOnClickHandler : AndroidJavaProxy
     {
@@ -38,7 +38,7 @@ public class NativeAlertAndroid : INativeAlert
         }
 
         public void onCancel(AndroidJavaObject dialog) {
-            this.clickHandler.onClick(dialog, Neative);
+            this.clickHandler.onClick(dialog, Negative);
         }
     }
 
