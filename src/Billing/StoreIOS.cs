@@ -67,12 +67,12 @@ namespace Billing
         }
 
         private static void IOSAppStoreBillingInit(
-            ProductInfoReceivedCallbackNative cb1,
-            BeforeItemPurchasedCallbackIos cb2,
-            ItemPurchasedCallbackNative cb3,
-            PaymentFailedCallbackNative cb4,
-            RestorePurchasesFinishedCallback cb5,
-            PromoIAPReceivedCallbackNative cb6
+            ProductInfoReceivedCallbackNative productInfoReceived,
+            BeforeItemPurchasedCallbackIos beforeItemPurchased,
+            ItemPurchasedCallbackNative itemPurchased,
+            PaymentFailedCallbackNative paymentFailed,
+            RestorePurchasesFinishedCallback restorePurchasesFinished,
+            PromoIAPReceivedCallbackNative promoIAPReceived
         )
         {
         }
