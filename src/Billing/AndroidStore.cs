@@ -149,8 +149,7 @@ namespace Billing
         /// Raised after RaiseItemPurchased for validated purchases, adding price, currency and the
         /// sandbox flag; the empty default handler lets it be invoked without a null check.
         /// </summary>
-        public event OnItemPurchasedAndroidDelegate OnItemPurchasedAndroid = delegate (string a, string b, string c, string d, bool e) {
-        };
+        public event OnItemPurchasedAndroidDelegate OnItemPurchasedAndroid = delegate { };
 
         public delegate void OnItemPurchasedAndroidDelegate(string productId, string transactionId, string price, string currency, bool isSandbox);
 
