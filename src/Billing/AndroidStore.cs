@@ -349,7 +349,7 @@ namespace Billing
             {
                 // Micros are divided by a million and printed with six decimals, so 1990000
                 // becomes "1.990000".
-                this.Price = $"{((float) price) / 1000000f:0.000000}";
+                this.Price = $"{price / 1000000f:0.000000}";
                 this.Currency = currency;
             }
 
